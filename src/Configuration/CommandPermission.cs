@@ -38,6 +38,11 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration
         /// <summary>
         /// DipDop commands.
         /// </summary>
-        DipDop = 6
+        DipDop = 6,
+
+        /// <summary>
+        /// TianJing door close (CSP) commands.
+        /// </summary>
+        TianJingDoorCloseCsp = 7
     }
 }

@@ -19,3 +19,14 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration
         TTarget Map(TSource source, TContext context);
     }
 }
+
+namespace Ixdalin.Access.XProtect.Plugin.Configuration
+{
+    /// <summary>
+    /// Defines a mapper of every access entity: events, states, commands, devices and credential holders.
+    /// </summary>
+    public interface IAccessEntityMapper :
+        IEventEntityMapper, IStateEntityMapper, ICommandEntityMapper, IDeviceEntityMapper, ICredentialHolderMapper
+    {
+    }
+}
