@@ -17,6 +17,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
             {
                 Assert.Equal("PLUGIN_ONLINE", host.Events.Last().EventTypeId);
                 Assert.Equal(new[] { "CONNECTION_ONLINE" }, host.States.Last().StateTypeIds);
+                host.System.CredentialHolderManager.GetCredentialHolder("P1");
 
                 host.Ams.Stop();
                 host.WaitFor(() => !host.ConnectionStates.Last());
@@ -28,6 +29,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
                 host.Ams.Start();
                 host.WaitFor(() => host.ConnectionStates.Last());
                 Assert.Equal("PLUGIN_ONLINE", host.Events.Last().EventTypeId);
+                Assert.Equal(new[] { "P1" }, host.InvalidatedHolders);
 
                 host.System.ConnectionManager.Disconnect();
                 Assert.False(host.ConnectionStates.Last());

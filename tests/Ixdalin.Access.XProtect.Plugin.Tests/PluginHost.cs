@@ -37,6 +37,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
             System.ConnectionManager.ACSystemConnectionStateChanged += (sender, e) => ConnectionStates.Enqueue(e);
             System.EventManager.EventsOccurred += (sender, e) => e.ToList().ForEach(Events.Enqueue);
             System.StateManager.StatesChanged += (sender, e) => e.ToList().ForEach(States.Enqueue);
+            System.CredentialHolderManager.CredentialHoldersInvalidated += (sender, e) => e.ToList().ForEach(InvalidatedHolders.Enqueue);
         }
 
         public AmsServer Ams { get; }
@@ -46,6 +47,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
         public ConcurrentQueue<bool> ConnectionStates { get; } = new ConcurrentQueue<bool>();
         public ConcurrentQueue<ACEvent> Events { get; } = new ConcurrentQueue<ACEvent>();
         public ConcurrentQueue<ACState> States { get; } = new ConcurrentQueue<ACState>();
+        public ConcurrentQueue<string> InvalidatedHolders { get; } = new ConcurrentQueue<string>();
 
         public static List<ACProperty> Properties(string discoveryUri, string clientId, string clientSecret)
         {
