@@ -18,10 +18,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration
         /// <returns>The instance of type <typeparamref name="TTarget"/></returns>
         TTarget Map(TSource source, TContext context);
     }
-}
 
-namespace Ixdalin.Access.XProtect.Plugin.Configuration
-{
     /// <summary>
     /// Defines a mapper of every access entity: events, states, commands, devices and credential holders.
     /// </summary>
