@@ -116,8 +116,7 @@ namespace Ixdalin.Platform.Access.Client
         /// </summary>
         public void Dispose()
         {
-            var streams = AmsServer.Find(_discoveryUri)?.TakeStreams(e => e.Client == this) ?? new List<IAmsStream>();
-            streams.ForEach(e => e.OnClosed(null));
+            AmsServer.Find(_discoveryUri)?.TakeStreams(e => e.Client == this).ForEach(e => e.OnClosed(null));
         }
     }
 
