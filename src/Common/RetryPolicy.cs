@@ -80,6 +80,8 @@ namespace Ixdalin.Access.XProtect.Plugin.Common
 
                 await Task.Delay(PauseLengthProvider.Invoke(retryCount), cancellationToken);
             }
+
+            cancellationToken.ThrowIfCancellationRequested();
         }
 
         /// <summary>

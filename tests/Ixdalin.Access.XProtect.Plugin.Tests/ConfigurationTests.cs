@@ -29,6 +29,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
                 Assert.Contains(ACBuiltInStateTypeCategories.DoorStateOpen, stateTypes[2].Categories);
                 Assert.Equal(new[] { "UNLOCK", "GRANT", "DENY" }, elements.OfType<ACCommandType>().Select(e => e.Id));
                 Assert.DoesNotContain(elements, e => e.Id == "WS_NT" || e.Id == "WS1");
+                Assert.DoesNotContain(elements, e => e.Id == "CAM1");
 
                 Assert.Equal("AMS1", Assert.Single(elements.OfType<ACServer>()).Id);
                 var units = elements.OfType<ACUnit>().ToDictionary(e => e.Id);

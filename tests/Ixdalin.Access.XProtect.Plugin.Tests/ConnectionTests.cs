@@ -1,7 +1,12 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Ixdalin.Access.XProtect.Plugin.Common;
+using Ixdalin.Access.XProtect.Plugin.Configuration;
+using Ixdalin.Access.XProtect.Plugin.Services;
+using Ixdalin.Platform.Access.Client;
 using VideoOS.Platform.AccessControl;
 using Xunit;
 
@@ -36,6 +41,45 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
                 Assert.Equal("Plugin disconnect requested", host.Events.Last().Message);
                 Thread.Sleep(200);
                 Assert.False(host.ConnectionStates.Last());
+            }
+        }
+
+        [Fact]
+        public void Connection_ReportsOfflineAndRetries_WhenAmsIsNotThereAtTheFirstConnect()
+        {
+            var retryPolicy = Policy.UseExceptionPolicy(new ExceptionPolicy()).RetryForeverPolicy(TimeSpan.FromMilliseconds(50));
+            using (var host = new PluginHost(retryPolicy))
+            {
+                host.System.Init(host.Fetch());
+                host.Ams.Stop();
+                host.System.ConnectionManager.Connect();
+                host.WaitFor(() => host.ConnectionStates.Any());
+
+                var offline = Assert.Single(host.Events);
+                Assert.Equal("PLUGIN_OFFLINE", offline.EventTypeId);
+                Assert.Equal($"No Access Management Server answers at {host.Ams.DiscoveryUri}", offline.Message);
+
+                host.Ams.Start();
+                host.WaitFor(() => host.ConnectionStates.Last());
+                Assert.Equal("PLUGIN_ONLINE", host.Events.Last().EventTypeId);
+            }
+        }
+
+        [Fact]
+        public async Task ClientProvider_IsNotInitialized_WhenCreatingANewClientFails()
+        {
+            using (var host = new PluginHost())
+            {
+                var store = new ConfigurationStore();
+                store.SetOptions(new AccessPluginOptions { DiscoveryUri = host.Ams.DiscoveryUri, ClientId = host.Ams.ClientId, ClientSecret = host.Ams.ClientSecret });
+                var provider = new ClientProvider(store, new ClientFactory());
+                await provider.InitializeAsync();
+
+                host.Ams.Stop();
+                await Assert.ThrowsAsync<HttpRequestException>(() => provider.InitializeAsync());
+
+                Assert.False(provider.IsInitialized);
+                Assert.Null(provider.Client);
             }
         }
 

@@ -53,6 +53,20 @@ namespace Ixdalin.Access.XProtect.Plugin.Tests
         }
 
         [Fact]
+        public async Task RetryPolicy_ThrowsWithoutRunningTheOperation_WhenAlreadyCancelled()
+        {
+            var policy = Policy.UseExceptionPolicy(new ExceptionPolicy()).RetryForeverPolicy(TimeSpan.Zero);
+            var calls = 0;
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => policy.ExecuteAsync(
+                () => { calls++; return Task.CompletedTask; },
+                null,
+                new CancellationToken(true)));
+
+            Assert.Equal(0, calls);
+        }
+
+        [Fact]
         public void AccessRequestCache_ReplacesTheOlderRequestAtAReader_AndCannotRemoveTheReplacedOne()
         {
             var cache = new AccessRequestCache();

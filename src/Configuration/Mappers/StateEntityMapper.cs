@@ -202,7 +202,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
                         return ACBuiltInIconKeys.ControllerDisconnected;
 
                     default:
-                        return ACBuiltInIconKeys.None;
+                        continue;
                 }
             }
 

@@ -98,7 +98,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 _cts?.Cancel();
             }
-            catch (OperationCanceledException ex)
+            catch (Exception ex) when (ex is OperationCanceledException || ex is ObjectDisposedException)
             {
                 ACUtil.Log(false, "ConfigurationManager", $"Fetch configuration canceled: {ex.Message}");
             }
@@ -207,7 +207,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 ReportProgress(0.3222222222222222, StringResources.ConfigManagerInitializeTypeCachesCompleted);
                 ACUtil.Log(false, "ConfigurationManager", "Type caches initialized");
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 ACUtil.Log(true, "ConfigurationManager", ex.ToString());
                 ReportError(StringResources.ConfigManagerInitializeTypeCachesFailed);
@@ -332,7 +332,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                     $"{(afterCount - beforeCount)} AC elements created";
                 ACUtil.Log(false, "ConfigurationManager", log);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 ACUtil.Log(true, "ConfigurationManager", ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchDevicesFailed);

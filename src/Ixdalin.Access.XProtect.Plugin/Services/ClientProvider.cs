@@ -40,6 +40,8 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
             }
 
             Client?.Dispose();
+            Client = null;
+            IsInitialized = false;
             var discoveryUri = new Uri(_configurationStore.Options.DiscoveryUri);
 
             Client = await _clientFactory.CreateAccessClientAsync(discoveryUri, options.ClientId, options.ClientSecret);

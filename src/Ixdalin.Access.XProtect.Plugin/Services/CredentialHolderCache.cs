@@ -130,13 +130,13 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
 
         private void CacheCredentialHolder(CredentialHolder credentialHolder)
         {
+            if (Count + 1 > _maxEntries)
+            {
+                TrimCache();
+            }
+
             lock (_syncLock)
             {
-                if (_credentialHolders.Count + 1 > _maxEntries)
-                {
-                    TrimCache();
-                }
-
                 var entry = new CredentialHolderEntry(credentialHolder);
 
                 _credentialHolders[credentialHolder.Id] = entry;

@@ -66,13 +66,20 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 _disconnectRequested = false;
 
-                if (_connectTask != null && !_connectTask.IsCompleted)
+                if ((_connectTask != null && !_connectTask.IsCompleted) || _reconnectTask != null)
                 {
                     ACUtil.Log(false, "ConnectionManager", "A connect is already in progress");
                     return;
                 }
 
-                _connectTask = ConnectAsync();
+                _connectTask = ConnectAsync().ContinueWith(task =>
+                    {
+                        if (task.IsFaulted)
+                        {
+                            ACUtil.Log(true, "ConnectionManager", $"Failed to connect: {task.Exception.InnerException}");
+                            OnDisconnected(task.Exception.InnerException);
+                        }
+                    });
             }
         }
 
@@ -282,7 +289,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
         {
             try
             {
-                await Task.Delay(_retryPolicy.PauseLengthProvider(1));
+                await Task.Delay(_retryPolicy.PauseLengthProvider(1), cancellationToken);
 
                 ACUtil.Log(false, "ConnectionManager", "Reconnecting to AMS...");
 

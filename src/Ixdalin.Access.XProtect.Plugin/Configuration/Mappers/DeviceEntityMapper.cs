@@ -137,6 +137,12 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
             {
                 var deviceType = _cache.GetDeviceType(device.DeviceTypeId);
 
+                if (deviceType == null)
+                {
+                    ACUtil.Log(false, "ConfigurationManager", $"Device '{device.Id}' of unknown type '{device.DeviceTypeId}' skipped");
+                    continue;
+                }
+
                 var properties = new List<ACProperty>
                 {
                     new ACProperty("DeviceConstants.DeviceFamily", deviceType.DeviceFamily)
