@@ -26,7 +26,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Constants
         public const string EventManager = nameof(EventManager);
 
         /// <summary>
-        /// The statemanager state manager log location.
+        /// The state manager log location.
         /// </summary>
         public const string StateManager = nameof(StateManager);
 

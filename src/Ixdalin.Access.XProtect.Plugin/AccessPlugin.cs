@@ -7,6 +7,7 @@ using VideoOS.Platform.AccessControl.Plugin;
 
 namespace Ixdalin.Access.XProtect.Plugin
 {
+    using Constants;
     using Resources;
     using StringResources = Resources.StringResources;
 
@@ -28,7 +29,7 @@ namespace Ixdalin.Access.XProtect.Plugin
             _propertyDefinitions.AddRange(new List<ACPropertyDefinition>
             {
                 new ACPropertyDefinition(
-                    "ConfigurationKeys.DiscoveryUri",
+                    ConfigurationKeys.DiscoveryUri,
                     StringResources.DiscoveryUri,
                     $"https://{Environment.MachineName}:62904/",
                     0,
@@ -37,7 +38,7 @@ namespace Ixdalin.Access.XProtect.Plugin
                     "StringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "ConfigurationKeys.ClientId",
+                    ConfigurationKeys.ClientId,
                     StringResources.ClientId,
                     "client",
                     0,
@@ -46,7 +47,7 @@ namespace Ixdalin.Access.XProtect.Plugin
                     "StringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "ConfigurationKeys.ClientSecret",
+                    ConfigurationKeys.ClientSecret,
                     StringResources.ClientSecret,
                     "secret",
                     0,
@@ -89,7 +90,7 @@ namespace Ixdalin.Access.XProtect.Plugin
 
                 switch (property.Key)
                 {
-                    case "ConfigurationKeys.DiscoveryUri":
+                    case ConfigurationKeys.DiscoveryUri:
                         if (!IsValidUrl(property.Value))
                         {
                             var text = StringResources.ValidationInvalidDiscoveryAddress;
@@ -98,8 +99,8 @@ namespace Ixdalin.Access.XProtect.Plugin
 
                         break;
 
-                    case "ConfigurationKeys.ClientId":
-                    case "ConfigurationKeys.ClientSecret":
+                    case ConfigurationKeys.ClientId:
+                    case ConfigurationKeys.ClientSecret:
                         if (string.IsNullOrEmpty(property.Value))
                         {
                             var propertyNameInEdit = definition.DisplayName;

@@ -7,6 +7,7 @@ namespace Ixdalin.Access.XProtect.Plugin
     using Common;
     using Configuration;
     using Configuration.Mappers;
+    using Constants;
     using Managers;
     using Services;
 
@@ -95,14 +96,14 @@ namespace Ixdalin.Access.XProtect.Plugin
                     : configuration.ACServer.Id == null
                     ? "Configuration with server without id"
                     : $"Configuration with server id '{configuration.ACServer.Id}'";
-            ACUtil.Log(false, "ConfigurationManager", $"Initializing: '{identification}'");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, $"Initializing: '{identification}'");
 
             _configurationManager.ACConfigurationManager.ApplyConfiguration(configuration);
         }
 
         public override void Close()
         {
-            ACUtil.Log(true, "ConfigurationManager", "Closing...");
+            ACUtil.Log(true, LogLocation.ConfigurationManager, "Closing...");
             if (_clientProvider != null)
                 _clientProvider.Dispose();
         }
@@ -114,13 +115,13 @@ namespace Ixdalin.Access.XProtect.Plugin
             {
                 switch (property.Key)
                 {
-                    case "ConfigurationKeys.DiscoveryUri":
+                    case ConfigurationKeys.DiscoveryUri:
                         options.DiscoveryUri = property.Value;
                         break;
-                    case "ConfigurationKeys.ClientId":
+                    case ConfigurationKeys.ClientId:
                         options.ClientId = property.Value;
                         break;
-                    case "ConfigurationKeys.ClientSecret":
+                    case ConfigurationKeys.ClientSecret:
                         options.ClientSecret = property.Value;
                         break;
                 }

@@ -1,3 +1,4 @@
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using Ixdalin.Access.XProtect.Plugin.Resources;
 using Ixdalin.Access.XProtect.Plugin.Services;
 using Ixdalin.Platform.Access.Client;
@@ -68,7 +69,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             if (request == null)
             {
-                ACUtil.Log(true, "CommandManager", $"No known access requester at reader '{deviceId}'");
+                ACUtil.Log(true, LogLocation.CommandManager, $"No known access requester at reader '{deviceId}'");
                 return new ACCommandResult(false, StringResources.CommandManagerRequestExpired);
             }
 
@@ -99,7 +100,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             if(commandType == null)
             {
-                ACUtil.Log(true, "CommandManager", $"Failed to get command type '{commandTypeId}'");
+                ACUtil.Log(true, LogLocation.CommandManager, $"Failed to get command type '{commandTypeId}'");
                 return false;
             }
 

@@ -80,15 +80,15 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
         {
             if (_cts != null)
             {
-                ACUtil.Log(true, "ConfigurationManager", "Fetch already in progress");
+                ACUtil.Log(true, LogLocation.ConfigurationManager, "Fetch already in progress");
                 return;
             }
 
-            ACUtil.Log(false, "ConfigurationManager", "StartFetchConfiguration enter");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, "StartFetchConfiguration enter");
 
             Completion = DoFetchConfigurationAsync();
 
-            ACUtil.Log(false, "ConfigurationManager", "StartFetchConfiguration exit");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, "StartFetchConfiguration exit");
         }
 
         /// <inheritdoc />
@@ -100,7 +100,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception ex) when (ex is OperationCanceledException || ex is ObjectDisposedException)
             {
-                ACUtil.Log(false, "ConfigurationManager", $"Fetch configuration canceled: {ex.Message}");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, $"Fetch configuration canceled: {ex.Message}");
             }
 
             try
@@ -109,7 +109,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception ex)
             {
-                ACUtil.Log(false, "ConfigurationManager", $"Fetch configuration threw: {ex.Message}");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, $"Fetch configuration threw: {ex.Message}");
             }
             finally
             {
@@ -139,7 +139,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 while (usedNames.Contains(uniqueName))
                 {
                     uniqueName = $"{originalName} ({++suffix})";
-                    ACUtil.Log(false, "ConfigurationManager",
+                    ACUtil.Log(false, LogLocation.ConfigurationManager,
                         $"Event type '{eventType.Id}' name is not unique, changing it from '{eventType.Name}' to '{uniqueName}'");
                     eventType.Name = uniqueName;
                 }
@@ -154,16 +154,16 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             try
             {
-                ACUtil.Log(false, "ConfigurationManager", "Start fetching configuration...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Start fetching configuration...");
                 await FetchConfigurationAsync(_cts.Token);
             }
             catch (OperationCanceledException ex)
             {
-                ACUtil.Log(false, "ConfigurationManager", $"Fetch configuration canceled: {ex.Message}");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, $"Fetch configuration canceled: {ex.Message}");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", $"Fetch configuration failed: {ex}");
+                ACUtil.Log(true, LogLocation.ConfigurationManager, $"Fetch configuration failed: {ex}");
                 ReportError(_exceptionPolicy.GetUserFriendlyMessage(ex));
             }
             finally
@@ -180,17 +180,17 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.1111111111111111, StringResources.ConfigManagerInitializeClientProvider);
-                ACUtil.Log(false, "ConfigurationManager", "Connecting to AMS and checking credential...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Connecting to AMS and checking credential...");
                 if (!_clientProvider.IsInitialized)
                 {
                     await _clientProvider.InitializeAsync();
                 }
                 ReportProgress(0.2111111111111111, StringResources.ConfigManagerInitializeClientProviderCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "Connected to AMS");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Connected to AMS");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(_exceptionPolicy.GetUserFriendlyMessage(ex));
                 return;
             }
@@ -202,14 +202,14 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.2222222222222222, StringResources.ConfigManagerInitializeTypeCaches);
-                ACUtil.Log(false, "ConfigurationManager", "Initializing type caches...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Initializing type caches...");
                 await _typeCache.InitializeAsync(cancellationToken);
                 ReportProgress(0.3222222222222222, StringResources.ConfigManagerInitializeTypeCachesCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "Type caches initialized");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Type caches initialized");
             }
             catch (Exception ex) when (!(ex is OperationCanceledException))
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerInitializeTypeCachesFailed);
                 return;
             }
@@ -219,7 +219,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.3333333333333333, StringResources.ConfigManagerFetchEventTypes);
-                ACUtil.Log(false, "ConfigurationManager", "Fetching event types...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching event types...");
                 var eventTypeCollection = _typeCache.GetAllEventTypes();
                 EnsureUniqueEventNames(eventTypeCollection);
                 var eventTypes
@@ -230,11 +230,11 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 configElements.Add(EventTypeConstants.OnlineEventType);
                 configElements.Add(EventTypeConstants.OfflineEventType);
                 ReportProgress(0.43333333333333335, StringResources.ConfigManagerFetchEventTypesCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "Event types fetched");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Event types fetched");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchEventTypesFailed);
                 return;
             }
@@ -244,18 +244,18 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.4444444444444444, StringResources.ConfigManagerFetchStateTypes);
-                ACUtil.Log(false, "ConfigurationManager", "Fetching state types...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching state types...");
                 var stateTypes = _typeCache.GetAllStateTypes()
                     .SelectMany((StateType e) => e.StateValueTypes)
                     .Select((StateValueType e) => _mapper.Map(e, context))
                     .Where((ACStateType e) => e != null);
                 configElements.AddRange(stateTypes);
                 ReportProgress(0.5444444444444445, StringResources.ConfigManagerFetchStateTypesCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "State types fetched");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "State types fetched");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchStateTypesFailed);
                 return;
             }
@@ -265,7 +265,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.5555555555555556, StringResources.ConfigManagerFetchCommandTypes);
-                ACUtil.Log(false, "ConfigurationManager", "Fetching command types...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching command types...");
                 var commandTypes = _typeCache.GetAllCommandTypes();
                 var commands = (await FilterAsync(commandTypes))
                     .Select((CommandType e, int i)
@@ -273,11 +273,11 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                     .Where((ACCommandType e) => e != null);
                 configElements.AddRange(commands);
                 ReportProgress(0.6555555555555556, StringResources.ConfigManagerFetchCommandTypesCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "Command types fetched");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Command types fetched");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchCommandTypesFailed);
                 return;
             }
@@ -287,18 +287,18 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             try
             {
                 ReportProgress(0.6666666666666666, StringResources.ConfigManagerFetchDeviceTypes);
-                ACUtil.Log(false, "ConfigurationManager", "Fetching device types...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching device types...");
                 var deviceTypes = _typeCache.GetAllDeviceTypes()
                     .Where(e => !IgnoredDeviceTypes.Contains(e.Id.ToUpper()))
                     .Select((DeviceType e) => _mapper.Map(e, context))
                     .Where((ACOperationableType e) => e != null);
                 configElements.AddRange(deviceTypes);
                 ReportProgress(0.7666666666666667, StringResources.ConfigManagerFetchDeviceTypesCompleted);
-                ACUtil.Log(false, "ConfigurationManager", "Device types fetched");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Device types fetched");
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchDeviceTypesFailed);
                 return;
             }
@@ -319,7 +319,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 // 3. Only include enabled entities
                 // 4. Include area devices only
                 // 5. We need whole hierarchy of all areas
-                ACUtil.Log(false, "ConfigurationManager", "Fetching device hierarchy...");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching device hierarchy...");
                 var allDevices = await client.Devices.GetAllAsync(cancellationToken: cancellationToken);
                 var relevantDevices
                     = allDevices.Where(IsDeviceRelevant).ToList();
@@ -330,11 +330,11 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 var afterCount = configElements.Count;
                 var log = $"Device hierarchy fetched, {allDevices.Count} fetched, " +
                     $"{(afterCount - beforeCount)} AC elements created";
-                ACUtil.Log(false, "ConfigurationManager", log);
+                ACUtil.Log(false, LogLocation.ConfigurationManager, log);
             }
             catch (Exception ex) when (!(ex is OperationCanceledException))
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerFetchDevicesFailed);
                 return;
             }
@@ -352,7 +352,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 }
 
                 ReportProgress(0.8888888888888888, StringResources.ConfigManagerCreateAccessControlConfig);
-                ACUtil.Log(false, "ConfigurationManager", summary.ToString());
+                ACUtil.Log(false, LogLocation.ConfigurationManager, summary.ToString());
 
                 var configuration = ACConfiguration.CreateACConfiguration(DateTime.UtcNow, configElements);
                 ReportProgress(1.0, StringResources.ConfigManagerCreateAccessControlConfigCompleted);
@@ -362,7 +362,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", ex.ToString());
+                ACUtil.Log(true, LogLocation.ConfigurationManager, ex.ToString());
                 ReportError(StringResources.ConfigManagerCreateAccessControlConfigFailed);
             }
         }
@@ -396,7 +396,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             if (!Enum.TryParse(permissionName, out CommandPermission commandPermission))
             {
-                ACUtil.Log(false, "ConfigurationManager", "Failed to parse command permission: " + permissionName);
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Failed to parse command permission: " + permissionName);
                 return true;
             }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using Ixdalin.Platform.Access.Client;
 using Ixdalin.Platform.Access.Client.Models;
 using VideoOS.Platform.AccessControl.Plugin;
@@ -125,7 +126,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
 
             if (!System.Enum.TryParse(permissionName, out Configuration.CommandPermission permission))
             {
-                ACUtil.Log(false, "ConfigurationManager", $"Failed to parse command permission: {permissionName}");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, $"Failed to parse command permission: {permissionName}");
                 return true;
             }
 

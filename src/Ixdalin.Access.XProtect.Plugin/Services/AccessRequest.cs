@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Ixdalin.Platform.Access.Client.Models;
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using VideoOS.Platform.AccessControl.Plugin;
 
 namespace Ixdalin.Access.XProtect.Plugin.Services
@@ -50,7 +51,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
                 eventExpirationTime = sourceEvent.CreationTime.AddSeconds(33);
 
                 var message = $"Access request event {sourceEvent.Id} is missing expiration time, using default (33s)";
-                ACUtil.Log(false, "EventManager", message);
+                ACUtil.Log(false, LogLocation.EventManager, message);
             }
 
             return new AccessRequest(

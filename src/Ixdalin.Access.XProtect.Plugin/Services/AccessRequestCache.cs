@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using VideoOS.Platform.AccessControl.Plugin;
 
 namespace Ixdalin.Access.XProtect.Plugin.Services
@@ -41,7 +42,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
                 var readerId = accessRequest.ReaderId;
                 if (_accessRequests.TryGetValue(readerId, out var existing))
                 {
-                    ACUtil.Log(false, "EventManager", $"Replacing access request ({existing}) " +
+                    ACUtil.Log(false, LogLocation.EventManager, $"Replacing access request ({existing}) " +
                         $"with ({accessRequest})");
                 }
 
@@ -59,13 +60,13 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
                 if (!_accessRequests.TryGetValue(readerId, out var existing) || existing != accessRequest)
                 {
                     var invalidRequest = accessRequest;
-                    ACUtil.Log(false, "EventManager", $"Cannot find access request ({invalidRequest}), " +
+                    ACUtil.Log(false, LogLocation.EventManager, $"Cannot find access request ({invalidRequest}), " +
                         $"it may already been removed or replaced");
 
                     return false;
                 }
 
-                ACUtil.Log(false, "EventManager", $"Removing access request: {accessRequest}");
+                ACUtil.Log(false, LogLocation.EventManager, $"Removing access request: {accessRequest}");
 
                 return _accessRequests.Remove(readerId);
             }
@@ -81,7 +82,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
 
                 foreach (var expiredItem in expiredItems)
                 {
-                    ACUtil.Log(false, "EventManager", $"Expiring access request: {expiredItem}]");
+                    ACUtil.Log(false, LogLocation.EventManager, $"Expiring access request: {expiredItem}]");
 
                     _accessRequests.Remove(expiredItem.ReaderId);
                 }

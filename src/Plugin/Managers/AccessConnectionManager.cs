@@ -7,6 +7,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
     using VideoOS.Platform.AccessControl.Plugin;
 
     using Ixdalin.Access.XProtect.Plugin.Common;
+    using Ixdalin.Access.XProtect.Plugin.Constants;
     using Ixdalin.Access.XProtect.Plugin.Extensions;
     using Ixdalin.Access.XProtect.Plugin.Services;
 
@@ -68,7 +69,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
                 if ((_connectTask != null && !_connectTask.IsCompleted) || _reconnectTask != null)
                 {
-                    ACUtil.Log(false, "ConnectionManager", "A connect is already in progress");
+                    ACUtil.Log(false, LogLocation.ConnectionManager, "A connect is already in progress");
                     return;
                 }
 
@@ -76,7 +77,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                     {
                         if (task.IsFaulted)
                         {
-                            ACUtil.Log(true, "ConnectionManager", $"Failed to connect: {task.Exception.InnerException}");
+                            ACUtil.Log(true, LogLocation.ConnectionManager, $"Failed to connect: {task.Exception.InnerException}");
                             OnDisconnected(task.Exception.InnerException);
                         }
                     });
@@ -104,7 +105,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
         {
             await InitializeAsync();
 
-            ACUtil.Log(false, "ConnectionManager", "Connecting to AMS...");
+            ACUtil.Log(false, LogLocation.ConnectionManager, "Connecting to AMS...");
 
             await DisconnectAsync(false);
 
@@ -116,7 +117,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
         private async Task InitializeAsync()
         {
-            ACUtil.Log(false, "ConnectionManager", "Initializing client provider and type cache...");
+            ACUtil.Log(false, LogLocation.ConnectionManager, "Initializing client provider and type cache...");
 
             if (!_clientProvider.IsInitialized)
             {
@@ -125,14 +126,14 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             await _typeCache.InitializeAsync(CancellationToken.None).ConfigureAwait(false);
 
-            ACUtil.Log(false, "ConnectionManager", "Client provider and type cache initialized");
+            ACUtil.Log(false, LogLocation.ConnectionManager, "Client provider and type cache initialized");
         }
 
         private async Task DisconnectAsync(bool trace = true)
         {
             if (trace)
             {
-                ACUtil.Log(false, "ConnectionManager", "Disconnecting from AMS...");
+                ACUtil.Log(false, LogLocation.ConnectionManager, "Disconnecting from AMS...");
             }
 
             await _eventManager.StopAsync().ConfigureAwait(false);
@@ -140,7 +141,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             if (trace)
             {
-                ACUtil.Log(false, "ConnectionManager", "Disconnected from AMS");
+                ACUtil.Log(false, LogLocation.ConnectionManager, "Disconnected from AMS");
             }
         }
 
@@ -150,7 +151,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                               ? $"Events stream was closed unexpectedly: {exception}."
                               : "Events stream was closed by request.";
 
-            ACUtil.Log(exception != null, "ConnectionManager", message);
+            ACUtil.Log(exception != null, LogLocation.ConnectionManager, message);
 
             OnDisconnected(exception);
 
@@ -163,7 +164,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                               ? $"States stream was closed unexpectedly: {exception}."
                               : "States stream was closed by request.";
 
-            ACUtil.Log(exception != null, "ConnectionManager", message);
+            ACUtil.Log(exception != null, LogLocation.ConnectionManager, message);
 
             OnDisconnected(exception);
 
@@ -177,7 +178,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             FireACSystemConnectionStateChanged(true);
 
-            ACUtil.Log(false, "ConnectionManager", "AMS connected");
+            ACUtil.Log(false, LogLocation.ConnectionManager, "AMS connected");
         }
 
         private void OnDisconnected(Exception exception)
@@ -191,24 +192,24 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             FireACSystemConnectionStateChanged(false);
 
-            ACUtil.Log(false, "ConnectionManager", "AMS disconnected");
+            ACUtil.Log(false, LogLocation.ConnectionManager, "AMS disconnected");
 
             if (_disconnectRequested)
             {
-                ACUtil.Log(false, "ConnectionManager", "No reconnect scheduled as disconnect was requested from XProtect");
+                ACUtil.Log(false, LogLocation.ConnectionManager, "No reconnect scheduled as disconnect was requested from XProtect");
                 return;
             }
 
             if (exception == null)
             {
-                ACUtil.Log(true, "ConnectionManager", "No reconnect scheduled as AMS disconnected gracefully");
+                ACUtil.Log(true, LogLocation.ConnectionManager, "No reconnect scheduled as AMS disconnected gracefully");
                 return;
             }
 
             if (!_retryPolicy.ShouldRetry(exception))
             {
                 var message = $"No reconnect scheduled for non-transient error: {exception}";
-                ACUtil.Log(true, "ConnectionManager", message);
+                ACUtil.Log(true, LogLocation.ConnectionManager, message);
                 return;
             }
 
@@ -221,7 +222,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 if (_reconnectCts != null)
                 {
-                    ACUtil.Log(false, "ConnectionManager", "Reconnect is already scheduled");
+                    ACUtil.Log(false, LogLocation.ConnectionManager, "Reconnect is already scheduled");
                     return;
                 }
 
@@ -257,7 +258,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception exception)
             {
-                ACUtil.Log(false, "ConnectionManager", $"Connect threw: {exception}");
+                ACUtil.Log(false, LogLocation.ConnectionManager, $"Connect threw: {exception}");
             }
 
             // Cancel and wait for any scheduled reconnect to stop
@@ -268,7 +269,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception exception)
             {
-                ACUtil.Log(false, "ConnectionManager", $"Reconnect to AMS canceled: {exception}");
+                ACUtil.Log(false, LogLocation.ConnectionManager, $"Reconnect to AMS canceled: {exception}");
             }
 
             try
@@ -281,7 +282,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             catch (Exception exception)
             {
                 var message = $"Reconnect to AMS threw during cancellation: {exception}";
-                ACUtil.Log(false, "ConnectionManager", message);
+                ACUtil.Log(false, LogLocation.ConnectionManager, message);
             }
         }
 
@@ -291,25 +292,25 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 await Task.Delay(_retryPolicy.PauseLengthProvider(1), cancellationToken);
 
-                ACUtil.Log(false, "ConnectionManager", "Reconnecting to AMS...");
+                ACUtil.Log(false, LogLocation.ConnectionManager, "Reconnecting to AMS...");
 
                 await _retryPolicy.ExecuteAsync(
                     ConnectAsync,
                     (exception, i) =>
                         {
                             var message = $"Failed to connect (retry count: {i}): {exception}";
-                            ACUtil.Log(false, "ConnectionManager", message);
+                            ACUtil.Log(false, LogLocation.ConnectionManager, message);
                         },
                     cancellationToken);
             }
             catch (OperationCanceledException)
             {
-                ACUtil.Log(false, "ConnectionManager", "Reconnect to AMS canceled");
+                ACUtil.Log(false, LogLocation.ConnectionManager, "Reconnect to AMS canceled");
             }
             catch (Exception exception)
             {
                 var message = $"Failed to reconnect to AMS, no more retry will be made: {exception}";
-                ACUtil.Log(false, "ConnectionManager", message);
+                ACUtil.Log(false, LogLocation.ConnectionManager, message);
             }
 #pragma warning disable CA2219 // exceptions should not be thrown from finally blocks
             finally

@@ -6,6 +6,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
     using VideoOS.Platform.AccessControl.Plugin;
 
     using Ixdalin.Access.XProtect.Plugin.Configuration;
+    using Ixdalin.Access.XProtect.Plugin.Constants;
     using Ixdalin.Access.XProtect.Plugin.Extensions;
     using Ixdalin.Access.XProtect.Plugin.Services;
 
@@ -49,7 +50,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
         public override ACCredentialHolder GetCredentialHolder(string credentialHolderId)
         {
-            ACUtil.Log(false, "CredentialHolderManager", "Looking up: " + credentialHolderId);
+            ACUtil.Log(false, LogLocation.CredentialHolderManager, "Looking up: " + credentialHolderId);
 
             if (string.IsNullOrEmpty(credentialHolderId))
             {
@@ -61,7 +62,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             if (entry == null)
             {
                 var message = "No credential holder with id '" + credentialHolderId + " was found";
-                ACUtil.Log(false, "CredentialHolderManager", message);
+                ACUtil.Log(false, LogLocation.CredentialHolderManager, message);
                 return null;
             }
 
@@ -131,7 +132,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
         {
             if (entries == null)
             {
-                ACUtil.Log(false, "CredentialHolderManager", "Received null in 'OnEntriesRemoved'");
+                ACUtil.Log(false, LogLocation.CredentialHolderManager, "Received null in 'OnEntriesRemoved'");
                 return;
             }
 

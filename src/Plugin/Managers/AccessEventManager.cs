@@ -72,7 +72,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             var server = _configurationStore.GetServer();
             if (server == null)
             {
-                ACUtil.Log(true, "EventManager", "No server is configured, the online event is not reported");
+                ACUtil.Log(true, LogLocation.EventManager, "No server is configured, the online event is not reported");
                 return;
             }
 
@@ -104,7 +104,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             _stream = await _clientProvider.Client.Events.OpenStreamAsync(OnEventReceived, onClosed).ConfigureAwait(false);
 
-            ACUtil.Log(false, "EventManager", "Events stream opened");
+            ACUtil.Log(false, LogLocation.EventManager, "Events stream opened");
         }
 
         /// <inheritdoc />
@@ -130,7 +130,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 var eventType = _typeCache.GetEventType(acsEvent.EventTypeId);
                 if (eventType == null)
                 {
-                    ACUtil.Log(false, "EventManager", $"Event '{acsEvent.Id}' of unknown type '{acsEvent.EventTypeId}' skipped");
+                    ACUtil.Log(false, LogLocation.EventManager, $"Event '{acsEvent.Id}' of unknown type '{acsEvent.EventTypeId}' skipped");
                     return Task.CompletedTask;
                 }
 
@@ -143,7 +143,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             }
             catch (Exception exception)
             {
-                ACUtil.Log(true, "EventManager", $"Failed to handle event '{acsEvent.Id}': {exception}");
+                ACUtil.Log(true, LogLocation.EventManager, $"Failed to handle event '{acsEvent.Id}': {exception}");
             }
 
             return Task.CompletedTask;

@@ -69,7 +69,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             var server = _configurationStore.GetServer();
             if (server == null)
             {
-                ACUtil.Log(true, "StateManager", "No server is configured, the online state is not reported");
+                ACUtil.Log(true, LogLocation.StateManager, "No server is configured, the online state is not reported");
                 return;
             }
 
@@ -104,7 +104,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
 
             _stream = await client.States.OpenStreamAsync(OnStateChanged, onClosed).ConfigureAwait(false);
 
-            ACUtil.Log(false, "StateManager", "States stream opened");
+            ACUtil.Log(false, LogLocation.StateManager, "States stream opened");
 
             ReportStates(states.Select(e => e.SourceId).Distinct());
         }
@@ -157,7 +157,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 if (!_configurationStore.TryGetUnit(deviceId, out var unit))
                 {
-                    ACUtil.Log(false, "StateManager", $"States of device '{deviceId}' skipped, it is not configured");
+                    ACUtil.Log(false, LogLocation.StateManager, $"States of device '{deviceId}' skipped, it is not configured");
                     continue;
                 }
 

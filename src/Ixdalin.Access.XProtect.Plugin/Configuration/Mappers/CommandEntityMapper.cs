@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using VideoOS.Platform.AccessControl;
 using VideoOS.Platform.AccessControl.Elements;
 using VideoOS.Platform.AccessControl.Plugin;
@@ -26,7 +27,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
                 order + 1);
 
             var message = $"Creating command type: {mapped.Id} '{mapped.Name}' with order {order + 1}";
-            ACUtil.Log(false, "ConfigurationManager", message);
+            ACUtil.Log(false, LogLocation.ConfigurationManager, message);
             return mapped;
         }
 

@@ -5,6 +5,7 @@ using VideoOS.Platform.AccessControl;
 using VideoOS.Platform.AccessControl.Elements;
 using VideoOS.Platform.AccessControl.Plugin;
 using VideoOS.Platform.AccessControl.TypeCategories;
+using Ixdalin.Access.XProtect.Plugin.Constants;
 using Ixdalin.Access.XProtect.Plugin.Extensions;
 using Models = Ixdalin.Platform.Access.Client.Models;
 
@@ -31,7 +32,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
                 if (type == null)
                 {
-                    ACUtil.Log(false, "ConfigurationManager", $"State type '{stateTypeId}' skipped");
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, $"State type '{stateTypeId}' skipped");
                     continue;
                 }
 
@@ -45,7 +46,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
                 if (type == null)
                 {
-                    ACUtil.Log(false, "ConfigurationManager", $"Event type '{eventTypeId}' skipped");
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, $"Event type '{eventTypeId}' skipped");
                     continue;
                 }
 
@@ -59,7 +60,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
                 if (type == null)
                 {
-                    ACUtil.Log(false, "ConfigurationManager", $"Command type '{commandTypeId}' skipped");
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, $"Command type '{commandTypeId}' skipped");
                     continue;
                 }
 
@@ -70,8 +71,8 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
             {
                 case "DeviceFamilies.AccessServer":
 
-                    supportedEvents.Add("PLUGIN_ONLINE");
-                    supportedEvents.Add("PLUGIN_OFFLINE");
+                    supportedEvents.Add(EventTypeConstants.OnlineEventTypeId);
+                    supportedEvents.Add(EventTypeConstants.OfflineEventTypeId);
                     
                     return new ACServerType(source.Id,
                         source.Name,
@@ -123,7 +124,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
                     ? "Failed to find DMS device"
                     : "More than one DMS found";
 
-                ACUtil.Log(true, "ConfigurationManager", errorMessage);
+                ACUtil.Log(true, LogLocation.ConfigurationManager, errorMessage);
                 return null;
             }
             else
@@ -139,13 +140,13 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
                 if (deviceType == null)
                 {
-                    ACUtil.Log(false, "ConfigurationManager", $"Device '{device.Id}' of unknown type '{device.DeviceTypeId}' skipped");
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, $"Device '{device.Id}' of unknown type '{device.DeviceTypeId}' skipped");
                     continue;
                 }
 
                 var properties = new List<ACProperty>
                 {
-                    new ACProperty("DeviceConstants.DeviceFamily", deviceType.DeviceFamily)
+                    new ACProperty(DeviceConstants.DeviceFamilyKey, deviceType.DeviceFamily)
                 };
 
                 if (deviceType.DeviceFamily == "DeviceFamilies.AccessServer")
@@ -183,7 +184,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
         private static string GetVirtualDoorId(Models.Device entrance)
         {
-            return "VIRTUALDOOR_" + entrance.Id;
+            return DeviceConstants.VirtualDoorIdPrefix + "_" + entrance.Id;
         }
 
         #endregion
