@@ -93,8 +93,7 @@ namespace Ixdalin.Access.XProtect.Plugin
                     case ConfigurationKeys.DiscoveryUri:
                         if (!IsValidUrl(property.Value))
                         {
-                            var text = StringResources.ValidationInvalidDiscoveryAddress;
-                            return new ACPropertyValidationResult(property.Key, text);
+                            return new ACPropertyValidationResult(property.Key, StringResources.ValidationInvalidDiscoveryAddress);
                         }
 
                         break;
@@ -103,9 +102,7 @@ namespace Ixdalin.Access.XProtect.Plugin
                     case ConfigurationKeys.ClientSecret:
                         if (string.IsNullOrEmpty(property.Value))
                         {
-                            var propertyNameInEdit = definition.DisplayName;
-                            var errorMessageFormat = StringResources.ValidationCannotBeEmptyFormat;
-                            var text = string.Format(errorMessageFormat, propertyNameInEdit);
+                            var text = string.Format(StringResources.ValidationCannotBeEmptyFormat, definition.DisplayName);
                             return new ACPropertyValidationResult(property.Key, text);
                         }
 

@@ -82,16 +82,14 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
                 var stateType = _cache.GetStateType(state.TypeId);
                 if (stateType == null)
                 {
-                    var messageLog = $"Device {state.SourceId} has an unknown state type: {state.TypeId}";
-                    VideoOS.Platform.AccessControl.Plugin.ACUtil.Log(true, LogLocation.ConfigurationManager, messageLog);
+                    ACUtil.Log(true, LogLocation.ConfigurationManager, $"Device {state.SourceId} has an unknown state type: {state.TypeId}");
                     continue;
                 }
 
                 var valueType = stateType.StateValueTypes.FirstOrDefault(e => e.Id.Equals(state.Value));
                 if (valueType == null)
                 {
-                    var messageLog = $"Device {state.SourceId} has an unknown state value: {state.Value}";
-                    VideoOS.Platform.AccessControl.Plugin.ACUtil.Log(true, LogLocation.ConfigurationManager, messageLog);
+                    ACUtil.Log(true, LogLocation.ConfigurationManager, $"Device {state.SourceId} has an unknown state value: {state.Value}");
                     continue;
                 }
 

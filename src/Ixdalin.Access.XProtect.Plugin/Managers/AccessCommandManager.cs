@@ -50,12 +50,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 var commandContext = new CommandContext(operationableInstanceId, commandTypeId);
                 var commandResult = _clientProvider.Client.Devices.Execute(commandContext);
-
-
-                var success = commandResult.Success;
-                var message = commandResult.Error?.Message;
-
-                return new ACCommandResult(success, message);
+                return new ACCommandResult(commandResult.Success, commandResult.Error?.Message);
             }
             catch (Exception error)
             {
@@ -77,12 +72,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
             {
                 var commandContext = new AccessResponseCommandContext(deviceId, commandTypeId, request.CredentialId);
                 var commandResult = _clientProvider.Client.Devices.ExecuteAccessResponse(commandContext);
-
-
-                var success = commandResult.Success;
-                var message = commandResult.Error?.Message;
-
-                return new ACCommandResult(success, message);
+                return new ACCommandResult(commandResult.Success, commandResult.Error?.Message);
             }
             catch (Exception error)
             {

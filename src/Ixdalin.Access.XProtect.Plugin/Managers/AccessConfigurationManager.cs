@@ -224,8 +224,8 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 EnsureUniqueEventNames(eventTypeCollection);
                 var eventTypes
                     = eventTypeCollection
-                        .Select((EventType e) => _mapper.Map(e, context))
-                        .Where((ACEventType e) => e != null);
+                        .Select(e => _mapper.Map(e, context))
+                        .Where(e => e != null);
                 configElements.AddRange(eventTypes);
                 configElements.Add(EventTypeConstants.OnlineEventType);
                 configElements.Add(EventTypeConstants.OfflineEventType);
@@ -246,9 +246,9 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 ReportProgress(0.4444444444444444, StringResources.ConfigManagerFetchStateTypes);
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching state types...");
                 var stateTypes = _typeCache.GetAllStateTypes()
-                    .SelectMany((StateType e) => e.StateValueTypes)
-                    .Select((StateValueType e) => _mapper.Map(e, context))
-                    .Where((ACStateType e) => e != null);
+                    .SelectMany(e => e.StateValueTypes)
+                    .Select(e => _mapper.Map(e, context))
+                    .Where(e => e != null);
                 configElements.AddRange(stateTypes);
                 ReportProgress(0.5444444444444445, StringResources.ConfigManagerFetchStateTypesCompleted);
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "State types fetched");
@@ -268,9 +268,9 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching command types...");
                 var commandTypes = _typeCache.GetAllCommandTypes();
                 var commands = (await FilterAsync(commandTypes))
-                    .Select((CommandType e, int i)
+                    .Select((e, i)
                         => _mapper.Map(e, new AccessApiContext<int>(client, i)))
-                    .Where((ACCommandType e) => e != null);
+                    .Where(e => e != null);
                 configElements.AddRange(commands);
                 ReportProgress(0.6555555555555556, StringResources.ConfigManagerFetchCommandTypesCompleted);
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Command types fetched");
@@ -290,8 +290,8 @@ namespace Ixdalin.Access.XProtect.Plugin.Managers
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Fetching device types...");
                 var deviceTypes = _typeCache.GetAllDeviceTypes()
                     .Where(e => !IgnoredDeviceTypes.Contains(e.Id.ToUpper()))
-                    .Select((DeviceType e) => _mapper.Map(e, context))
-                    .Where((ACOperationableType e) => e != null);
+                    .Select(e => _mapper.Map(e, context))
+                    .Where(e => e != null);
                 configElements.AddRange(deviceTypes);
                 ReportProgress(0.7666666666666667, StringResources.ConfigManagerFetchDeviceTypesCompleted);
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Device types fetched");

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
-using Ixdalin.Platform.Access.Client.Models;
 using Ixdalin.Access.XProtect.Plugin.Constants;
+using Ixdalin.Platform.Access.Client.Models;
 using VideoOS.Platform.AccessControl.Plugin;
 
 namespace Ixdalin.Access.XProtect.Plugin.Services

@@ -59,8 +59,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
                 var readerId = accessRequest.ReaderId;
                 if (!_accessRequests.TryGetValue(readerId, out var existing) || existing != accessRequest)
                 {
-                    var invalidRequest = accessRequest;
-                    ACUtil.Log(false, LogLocation.EventManager, $"Cannot find access request ({invalidRequest}), " +
+                    ACUtil.Log(false, LogLocation.EventManager, $"Cannot find access request ({accessRequest}), " +
                         $"it may already been removed or replaced");
 
                     return false;

@@ -34,7 +34,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
         public async Task InitializeAsync()
         {
             var options = _configurationStore.Options;
-            if (options == null || !_configurationStore.Options.IsComplete())
+            if (options == null || !options.IsComplete())
             {
                 throw new InvalidOperationException("Options is incomplete");
             }
@@ -42,7 +42,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Services
             Client?.Dispose();
             Client = null;
             IsInitialized = false;
-            var discoveryUri = new Uri(_configurationStore.Options.DiscoveryUri);
+            var discoveryUri = new Uri(options.DiscoveryUri);
 
             Client = await _clientFactory.CreateAccessClientAsync(discoveryUri, options.ClientId, options.ClientSecret);
             IsInitialized = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using VideoOS.Platform.AccessControl.Elements;
 using VideoOS.Platform.AccessControl.Plugin;
 
@@ -53,7 +54,7 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
             return _deviceMapper.Map(source, context);
         }
 
-        public System.Collections.Generic.IReadOnlyList<ACOperationableInstance> Map(System.Collections.Generic.IReadOnlyList<Models.Device> source, AccessApiContext context)
+        public IReadOnlyList<ACOperationableInstance> Map(IReadOnlyList<Models.Device> source, AccessApiContext context)
         {
             return _deviceMapper.Map(source, context);
         }

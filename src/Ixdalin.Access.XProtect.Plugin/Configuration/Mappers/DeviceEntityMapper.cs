@@ -255,10 +255,9 @@ namespace Ixdalin.Access.XProtect.Plugin.Configuration.Mappers
 
             foreach (Models.Device device in devices)
             {
-                Node tmp = nodeHierarchyLookup[device.Id];
                 if (!string.IsNullOrEmpty(device.ParentId) && nodeHierarchyLookup.ContainsKey(device.ParentId))
                 {
-                    nodeHierarchyLookup[device.ParentId].Children.Add(tmp);
+                    nodeHierarchyLookup[device.ParentId].Children.Add(nodeHierarchyLookup[device.Id]);
                 }
             }
 
